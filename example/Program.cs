@@ -72,6 +72,9 @@ public static class Program
                 ((RectTransform)rows[i].Find("TimeText")).anchoredPosition, rows[i].Find("Cooldown").gameObject.activeSelf ? "on" : "off");
         }
 
+        // The ObjectDB prefabs are swapped by the plug-in's scan, not by the HUD.
+        PrintEffectIcons(effects);
+
         dialog.Setup(player);
         Frame.Play(0.5f);
         Console.WriteLine("Compendium page:\n" + dialog.m_textArea.text);
@@ -82,6 +85,11 @@ public static class Program
 
         UnityEngine.Object.Destroy(manager);
         Console.WriteLine("Plug-in destroyed.");
+        PrintEffectIcons(effects);
+    }
+
+    private static void PrintEffectIcons(List<StatusEffect> effects)
+    {
         foreach (StatusEffect effect in effects)
         {
             Console.WriteLine("{0}: icon={1}", effect.name, effect.m_icon.name);

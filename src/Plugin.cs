@@ -573,7 +573,7 @@ namespace PerfectStatusHUD
                 icon = icon ?? ResolveNovaPearl(BepInEx.Bootstrap.Chainloader.PluginInfos.ContainsKey("nova.chitinarmor"), prefab);
                 icon = icon ?? ResolveLocalized(dataName);
                 // Each unmapped prefab is logged only once, using the logged set.
-                if (icon == null) { if (logged.Add("unmapped|" + prefab)) Logger.LogInfo("Unmapped status: " + prefab + " | " + dataName + " | " + type); continue; }
+                if (icon == null) { if (logged.Add("unmapped|" + prefab.Replace("(Clone)", "").Trim())) Logger.LogInfo("Unmapped status: " + prefab + " | " + dataName + " | " + type); continue; }
                 Sprite replacement;
                 if (sprites.TryGetValue(icon, out replacement))
                 {
