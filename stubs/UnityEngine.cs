@@ -53,9 +53,12 @@ namespace UnityEngine
             return !(a == b);
         }
 
+        /// <summary>
+        /// Identity, so that dictionaries keyed by objects keep destroyed ones apart.
+        /// </summary>
         public override bool Equals(object other)
         {
-            return other is Object o && this == o;
+            return ReferenceEquals(this, other);
         }
 
         public override int GetHashCode()
