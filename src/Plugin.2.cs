@@ -6,7 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace PerfectStatusHUD
+namespace PerfectStatusHUD.Legacy
 {
     public sealed class CompendiumDialogLifetime : MonoBehaviour
     {
