@@ -132,7 +132,7 @@ namespace PerfectStatusHUD
             try
             {
                 var layout = __instance.m_textArea.GetComponent<CompendiumIconLayout>();
-                CompendiumEntry entry; List<Sprite> icons;
+                CompendiumEntry entry;
                 // Only the exact TextInfo instance built by the effects postfix gets icons. Other
                 // pages clear the layout.
                 if (!compendiumEntries.TryGetValue(__instance, out entry) || !object.ReferenceEquals(entry.Text, __0))
@@ -141,8 +141,7 @@ namespace PerfectStatusHUD
                     return; // never attach stale icons to another compendium page
                 }
                 if (layout == null) layout = __instance.m_textArea.gameObject.AddComponent<CompendiumIconLayout>();
-                icons = entry.Icons;
-                layout.SetIcons(icons);
+                layout.SetIcons(entry.Icons);
             }
             catch (Exception e)
             {
