@@ -356,10 +356,10 @@ namespace PerfectStatusHUD
                 var hudType = FindType("Hud");
                 // The type is found by name across loaded assemblies. If the method is missing,
                 // only the 2-second Update scan replaces icons.
-                var m = hudType == null ? null : AccessTools.Method(hudType, "UpdateStatusEffects");
-                if (m != null)
+                var refreshMethod = hudType == null ? null : AccessTools.Method(hudType, "UpdateStatusEffects");
+                if (refreshMethod != null)
                 {
-                    harmony.Patch(m, new HarmonyMethod(typeof(Plugin).GetMethod("HudPrefix", BindingFlags.Static | BindingFlags.NonPublic)),
+                    harmony.Patch(refreshMethod, new HarmonyMethod(typeof(Plugin).GetMethod("HudPrefix", BindingFlags.Static | BindingFlags.NonPublic)),
                         new HarmonyMethod(typeof(Plugin).GetMethod("HudPostfix", BindingFlags.Static | BindingFlags.NonPublic)), null, null, null);
                     Logger.LogInfo("HUD status refresh patch active");
                 }
@@ -457,8 +457,8 @@ namespace PerfectStatusHUD
                             // The timer is anchored at the icon's anchor midpoint with a centred
                             // pivot, so the offset below can be worked out in the icon's own
                             // anchored space.
-                            Vector2 pivot = (item.Icon.anchorMin + item.Icon.anchorMax) * 0.5f;
-                            item.Timer.anchorMin = item.Timer.anchorMax = pivot; item.Timer.pivot = new Vector2(0.5f, 0.5f);
+                            Vector2 iconAnchor = (item.Icon.anchorMin + item.Icon.anchorMax) * 0.5f;
+                            item.Timer.anchorMin = item.Timer.anchorMax = iconAnchor; item.Timer.pivot = new Vector2(0.5f, 0.5f);
                             item.Timer.sizeDelta = new Vector2(size.x + 6f, timerHeight);
                             // Anchored local coordinates: place the timer just below the icon.
                             item.Timer.anchoredPosition = item.Icon.anchoredPosition + new Vector2((0.5f - item.Icon.pivot.x) * size.x, -item.Icon.pivot.y * size.y - timerHeight * 0.5f - 2f);
