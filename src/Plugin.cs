@@ -186,7 +186,7 @@ namespace PerfectStatusHUD
 
         private static Plugin active;
 
-        static readonly HashSet<string> meadSprites = new HashSet<string>(new[] {
+        private static readonly HashSet<string> meadSprites = new HashSet<string>(new[] {
             "PSH_deathstinger_resist", "PSH_lightfoot_mead", "PSH_health_major", "PSH_health_medium",
             "PSH_health_minor", "PSH_love_potion", "PSH_powerful_healing_mead", "PSH_stamina_major",
             "PSH_stamina_medium", "PSH_stamina_minor", "PSH_troll_strength_mead", "PSH_eitr_minor",
