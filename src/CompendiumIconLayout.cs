@@ -7,7 +7,7 @@ using UnityEngine.UI;
 namespace PerfectStatusHUD
 {
     /// <summary>
-    /// Places compendium-source icons at the measured start of each bounty name.
+    /// Places the compendium's effect icons at the measured start of each effect name.
     /// </summary>
     public sealed class CompendiumIconLayout : UnityEngine.MonoBehaviour
     {
@@ -152,7 +152,7 @@ namespace PerfectStatusHUD
                 this.positions.Add(null);
             }
 
-            // Put the object at the rendered start of the bounty name.
+            // Put the icon at the rendered start of the effect name.
             const float iconPadding = 26f;
             // Every icon shares one x: with xMin -300 and margin.x 10, x is -264.
             float xPos = this.text.rectTransform.rect.xMin + this.text.margin.x + iconPadding;
