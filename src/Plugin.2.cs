@@ -78,8 +78,7 @@ namespace PerfectStatusHUD.Legacy
             }
             while (images.Count < visibleCount)
             {
-                const string name = "PSH_CompendiumIcon";
-                GameObject go = new GameObject(name, typeof(RectTransform),
+                GameObject go = new GameObject("PSH_CompendiumIcon", typeof(RectTransform),
                     typeof(CanvasRenderer), typeof(Image));
                 go.layer = gameObject.layer;
                 go.transform.SetParent(transform, false);
