@@ -5,7 +5,7 @@ namespace PerfectStatusHUD
     /// <summary>
     /// Keeps the dialog lifecycle handling localized.
     /// </summary>
-    public sealed class CompendiumDialogLifetime : UnityEngine.MonoBehaviour
+    public sealed class CompendiumDialogLifetime : MonoBehaviour
     {
         private TextsDialog dialog;
 

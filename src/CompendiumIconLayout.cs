@@ -9,7 +9,7 @@ namespace PerfectStatusHUD
     /// <summary>
     /// Places the compendium's effect icons at the measured start of each effect name.
     /// </summary>
-    public sealed class CompendiumIconLayout : UnityEngine.MonoBehaviour
+    public sealed class CompendiumIconLayout : MonoBehaviour
     {
         private readonly List<Image> images = new List<Image>();
         private readonly List<Vector3?> positions = new List<Vector3?>();

@@ -200,7 +200,7 @@ namespace PerfectStatusHUD
         /// </summary>
         private sealed class CompendiumEntry { internal TextsDialog.TextInfo Text; internal List<Sprite> Icons; }
         private HarmonyLib.Harmony harmony;
-        private static readonly System.Reflection.FieldInfo hudRowsField = AccessTools.Field(typeof(Hud), "m_statusEffects");
+        private static readonly FieldInfo hudRowsField = AccessTools.Field(typeof(Hud), "m_statusEffects");
         private Hud cachedHud;
         private ObjectDB cachedDatabase;
         private sealed class HudRow { internal RectTransform Row, Icon, Timer; internal Image Image; internal Transform Cooldown; }
@@ -545,7 +545,7 @@ namespace PerfectStatusHUD
             catch (Exception e) { if (logged.Add("status-scan-error|" + e.Message)) Logger.LogWarning("Status scan: " + e.Message); }
         }
 
-        private void ReplaceAll(System.Collections.IEnumerable effects)
+        private void ReplaceAll(IEnumerable effects)
         {
             if (effects == null) return;
             foreach (object item in effects)
